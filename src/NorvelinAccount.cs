@@ -166,6 +166,8 @@ public class NorvelinAccount : UGUI.UIPanel
 
 		login.onLogin += onLoginNorvelin;
 		login.onLoginCancel += onLoginCancel;
+		login.onRegist += () => { login.Hide(); regist.Show(); };
+		login.onForgetPassword += () => { login.Hide(); changePwd.Show(); };
 		login.Hide();
 
 		regist.onVerification += onVerification;
@@ -914,6 +916,12 @@ public class NorvelinAccount : UGUI.UIPanel
 
     public void OnStartGameClick()
     {
+		if (data.agreeProtocol == 0)
+		{
+			OnUserProtocolClick();
+			mEnterProtocolType = EnterProtocolType.start_button;
+			return;
+		}
 		MainHide();
 		switch(data.platform)
 		{
@@ -958,6 +966,12 @@ public class NorvelinAccount : UGUI.UIPanel
 
 	public void OnAccountClick()
     {
+		if (data.agreeProtocol == 0)
+		{
+			OnUserProtocolClick();
+			mEnterProtocolType = EnterProtocolType.account_button;
+			return;
+		}
 		MainHide();
 		entry.Show(mUseGuest);
 	}
