@@ -33,7 +33,8 @@ public static class Program
         panel = NorvelinAccount.Create();
         panel.Authorize(true, OnAnswer);
         PrintScreen();
-        for (string line = Console.ReadLine(); line != null && !quit; line = Console.ReadLine())
+        string line;
+        while (!quit && (line = Console.ReadLine()) != null)
         {
             string[] words = line.Trim().Split(' ', 3);
             try

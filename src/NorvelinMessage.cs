@@ -19,6 +19,11 @@ namespace NorvelinMessage
         public string verifycode;
     }
 
+    public abstract class UserRequest : Request
+    {
+        public UserData data = new UserData();
+    }
+
     public class OrderData
     {
         public string out_trade_no;
@@ -28,33 +33,33 @@ namespace NorvelinMessage
         public string total_fee;
     }
 
-    public class NorvelinLogonRequest : Request
+    public abstract class OrderRequest : Request
     {
-        public UserData data = new UserData();
+        public OrderData data = new OrderData();
+    }
+
+    public class NorvelinLogonRequest : UserRequest
+    {
         public override string path => "logon";
     }
 
-    public class VerificationRequest : Request
+    public class VerificationRequest : UserRequest
     {
-        public UserData data = new UserData();
         public override string path => "verification";
     }
 
-    public class RegisterRequest : Request
+    public class RegisterRequest : UserRequest
     {
-        public UserData data = new UserData();
         public override string path => "register";
     }
 
-    public class ChangePasswordRequest : Request
+    public class ChangePasswordRequest : UserRequest
     {
-        public UserData data = new UserData();
         public override string path => "changepwd";
     }
 
-    public class SignAliOrderRequest : Request
+    public class SignAliOrderRequest : OrderRequest
     {
-        public OrderData data = new OrderData();
         public override string path => "signalipay";
 
         // The order as the Alipay app takes it, each value url-encoded.
@@ -65,9 +70,8 @@ namespace NorvelinMessage
         }
     }
 
-    public class SignWxOrderRequest : Request
+    public class SignWxOrderRequest : OrderRequest
     {
-        public OrderData data = new OrderData();
         public override string path => "signwxpay";
     }
 
