@@ -84,7 +84,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
         public GameObject gameObject => this;
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
@@ -100,11 +99,6 @@ namespace UnityEngine
         public T GetComponent<T>() where T : Component
         {
             return components.OfType<T>().FirstOrDefault() ?? (placeholder ? AddComponent<T>() : null);
-        }
-
-        public T GetComponentInChildren<T>() where T : Component
-        {
-            return transform.GetComponentInChildren<T>();
         }
 
         public T AddComponent<T>() where T : Component
@@ -172,7 +166,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localScale = Vector3.one;
@@ -183,11 +177,6 @@ namespace UnityEngine
             parent?.children.Remove(this);
             parent = newParent;
             newParent?.children.Add(this);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return children.GetEnumerator();
         }
     }
 
