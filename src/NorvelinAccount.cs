@@ -67,7 +67,15 @@ public class NorvelinAccount : UGUI.UIPanel
 	{
 		public bool autoLogin;
 		public long mobilePhone;
+		[JsonIgnore]
 		public string passwd = string.Empty;
+		// sdk.cache keeps the password encrypted with a key of this device's, not in plain text.
+		[JsonProperty("passwd")]
+		private string sealedPasswd
+		{
+			get { return Seal(passwd); }
+			set { passwd = Unseal(value); }
+		}
 		public int platform = 0;//0 未选择 1 游客 2 小游 3 WeChat 4 QQ
 		public int agreeProtocol = 0;
 
@@ -113,6 +121,40 @@ public class NorvelinAccount : UGUI.UIPanel
             writer.WriteLine(JsonConvert.SerializeObject(this));
             writer.Close();
             writer.Dispose();
+        }
+
+        private static Aes DeviceAes()
+        {
+            Aes aes = Aes.Create();
+            aes.Key = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(NorvelinSDK.getInstance().DeviceID));
+            return aes;
+        }
+
+        private static string Seal(string text)
+        {
+            using (Aes aes = DeviceAes())
+            {
+                byte[] plain = Encoding.UTF8.GetBytes(text);
+                return Convert.ToBase64String(aes.IV) + ":" + Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+            }
+        }
+
+        // A cache written before in plain text is read as it is, and sealed when it is saved again.
+        private static string Unseal(string text)
+        {
+            try
+            {
+                using (Aes aes = DeviceAes())
+                {
+                    string[] parts = text.Split(':');
+                    byte[] cipher = Convert.FromBase64String(parts[1]);
+                    return Encoding.UTF8.GetString(aes.CreateDecryptor(aes.Key, Convert.FromBase64String(parts[0])).TransformFinalBlock(cipher, 0, cipher.Length));
+                }
+            }
+            catch (Exception)
+            {
+                return text;
+            }
         }
 	}
 
@@ -1058,8 +1100,13 @@ public class NorvelinAccount : UGUI.UIPanel
 			using (UnityWebRequest webRquest = UnityWebRequest.Post("http://accountchange.example:5000/api/Account", form))
 			{
 				yield return webRquest.SendWebRequest();
-				if (webRquest.isNetworkError)
+				if (webRquest.isNetworkError || webRquest.responseCode != 200)
 				{
+					StartCoroutine(ShowGuestToNorvelinMsg(13));
+					errBoard.GetComponent<Button>().onClick.AddListener(() =>
+					{
+						Destroy(this.gameObject);
+					});
 					yield break;
 				}
 				if (webRquest.responseCode == 200)

@@ -98,6 +98,7 @@ public class PanelTests : IDisposable
         panel.ShowNorveLinEntry(true);
         Login(demoPhone, StandInServer.DemoPassword);
         Assert.True(panel == null);
+        Assert.DoesNotContain(StandInServer.DemoPassword, File.ReadAllText(Path.Combine(Application.persistentDataPath, "sdk.cache")));
 
         NorvelinAccount.data = new NorvelinAccount.Account();
         Open();
