@@ -12,7 +12,7 @@ public static partial class StringTable
     // 言語をセットする
     public static LanguageType languageType {
         set {
-            m_languageType = (LanguageType)value;
+            m_languageType = value;
             NguiDynamicFont.SetLanguageType(value);
         }
 
@@ -187,8 +187,7 @@ public static partial class StringTable
 
         isWorking = true;
 
-        Thread thread;
-        thread = new System.Threading.Thread(new System.Threading.ThreadStart(DoStringTableLoadAsync));
+        Thread thread = new Thread(DoStringTableLoadAsync);
         thread.IsBackground = true;
         thread.Priority = System.Threading.ThreadPriority.Normal;
         thread.Start();
@@ -269,12 +268,12 @@ public static partial class StringTable
             dis.seekElementAt(i);
             string id = dis.readUtf8Len1();
             string wording = dis.readUtf8Len2();
-            StringTableSetValue2("" + id, wording);
+            StringTableSetValue2(id, wording);
 
             if (sw.ElapsedMilliseconds >= 8) {
                 // Reports progress as the share of rows read, e.g. row 250 of 1000 gives 0.25;
                 // after the loop it always reports 1.0.
-                dst((float)i / (float)N);
+                dst((float)i / N);
                 yield return null;
                 sw.Reset();
                 sw.Start();
@@ -381,7 +380,7 @@ public static partial class StringTable
             dis.seekElementAt(i);
             string id = dis.readUtf8Len1();
             string wording = dis.readUtf8Len2();
-            StringTableSetValue("" + id, wording);
+            StringTableSetValue(id, wording);
         }
     }
 
@@ -393,7 +392,7 @@ public static partial class StringTable
     {
         Vector3 scale = label.transform.localScale;
 
-        Vector2 actualSize = new Vector3(label.relativeSize.x * scale.x, label.relativeSize.y * scale.y);
+        Vector2 actualSize = new Vector2(label.relativeSize.x * scale.x, label.relativeSize.y * scale.y);
         bool changed = false;
         if (actualSize.x > x_maxSize)
         {
@@ -430,7 +429,7 @@ public static partial class StringTable
         }
         Vector3 labelScale = label.transform.localScale;
         Vector3 spriteScale = sprite.transform.localScale;
-        Vector2 actualSize = new Vector3(
+        Vector2 actualSize = new Vector2(
             label.relativeSize.x * labelScale.x,
             label.relativeSize.y * labelScale.y
         );

@@ -324,7 +324,7 @@ namespace UnityEngine
         public float y;
         public float z;
 
-        public Vector3(float x, float y, float z = 0f)
+        public Vector3(float x, float y, float z)
         {
             this.x = x;
             this.y = y;
@@ -332,11 +332,6 @@ namespace UnityEngine
         }
 
         public static Vector3 one => new Vector3(1f, 1f, 1f);
-
-        public static implicit operator Vector2(Vector3 v)
-        {
-            return new Vector2(v.x, v.y);
-        }
     }
 
     public static class Mathf
