@@ -213,7 +213,7 @@ public class NorvelinAccount : UGUI.UIPanel
 		login.Hide();
 
 		regist.onVerification += onVerification;
-		regist.onRegistAccount += onRegistAccont;
+		regist.onRegistAccount += onRegistAccount;
 		regist.Hide();
 
 		changePwd.onVerification += onVerification;
@@ -470,10 +470,9 @@ public class NorvelinAccount : UGUI.UIPanel
 		errMsg.gameObject.SetActive(true);
 		errMsg.text = msg;
 
-		var gameObject = this.gameObject;
 		errBoard.GetComponent<Button>().onClick.AddListener(() =>
         {
-            Destroy(gameObject);
+            Destroy(this.gameObject);
         });
     }
 	#endregion
@@ -762,7 +761,7 @@ public class NorvelinAccount : UGUI.UIPanel
 		Close(success);
 	}
 
-	private void onRegistAccont(long mobilePhone, string passwd, string code)
+	private void onRegistAccount(long mobilePhone, string passwd, string code)
     {
         NorvelinMessage.RegisterRequest msg = new NorvelinMessage.RegisterRequest();
         msg.data.deviceid = NorvelinSDK.getInstance().DeviceID;
@@ -1097,10 +1096,10 @@ public class NorvelinAccount : UGUI.UIPanel
 			form.AddField("oldToken", oldToken);
 			form.AddField("newId", newId);
 			form.AddField("newToken", newToken);
-			using (UnityWebRequest webRquest = UnityWebRequest.Post("http://accountchange.example:5000/api/Account", form))
+			using (UnityWebRequest webRequest = UnityWebRequest.Post("http://accountchange.example:5000/api/Account", form))
 			{
-				yield return webRquest.SendWebRequest();
-				if (webRquest.isNetworkError || webRquest.responseCode != 200)
+				yield return webRequest.SendWebRequest();
+				if (webRequest.isNetworkError || webRequest.responseCode != 200)
 				{
 					StartCoroutine(ShowGuestToNorvelinMsg(13));
 					errBoard.GetComponent<Button>().onClick.AddListener(() =>
@@ -1109,9 +1108,9 @@ public class NorvelinAccount : UGUI.UIPanel
 					});
 					yield break;
 				}
-				if (webRquest.responseCode == 200)
+				if (webRequest.responseCode == 200)
 				{
-					var result = webRquest.downloadHandler.text;
+					var result = webRequest.downloadHandler.text;
 					int intResult = -1;
 					Int32.TryParse(result, out intResult);
 					if (intResult == 0)
@@ -1186,7 +1185,7 @@ public class NorvelinAccount : UGUI.UIPanel
 		NorvelinMessage.LogonResult guestToNorvelinLoginResult = null;
 
 		HttpRequest.getInstance().Request<NorvelinMessage.LogonResult>(req, (result) => {
-			guestToNorvelinLoginResult = result;;
+			guestToNorvelinLoginResult = result;
 		});
 
 		while (guestToNorvelinLoginResult == null)
@@ -1261,9 +1260,9 @@ public class NorvelinAccount : UGUI.UIPanel
 		// 用hash值加密字符串
 		SHA1 sha1 = new SHA1CryptoServiceProvider();
 		string addhash = "<HASH_SALT>";
-		byte[] str01 = Encoding.Default.GetBytes(authKey + addhash);
-		byte[] str02 = sha1.ComputeHash(str01);
-		string result = BitConverter.ToString(str02).Replace("-", String.Empty).ToLower();
+		byte[] saltedKey = Encoding.Default.GetBytes(authKey + addhash);
+		byte[] hash = sha1.ComputeHash(saltedKey);
+		string result = BitConverter.ToString(hash).Replace("-", String.Empty).ToLower();
 
 		const string url = @"http://auth.example/getAsoid";
 
