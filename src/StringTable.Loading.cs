@@ -246,7 +246,7 @@ public static partial class StringTable
         isWorking = false;
     }
 
-    public static IEnumerator WordingDataLoad(byte[] bytes, int size, Action<float> dst)
+    public static IEnumerator WordingDataLoad(byte[] bytes, int size, Action<float> progress)
     {
 
         // Clears the wording dictionary first, so StringTableSetValue2 does not hit entries from a
@@ -273,14 +273,14 @@ public static partial class StringTable
             if (sw.ElapsedMilliseconds >= 8) {
                 // Reports progress as the share of rows read, e.g. row 250 of 1000 gives 0.25;
                 // after the loop it always reports 1.0.
-                dst((float)i / N);
+                progress((float)i / N);
                 yield return null;
                 sw.Reset();
                 sw.Start();
             }
         }
         sw.Stop();
-        dst(1.0f);
+        progress(1.0f);
     }
 
     private static string GetSystemWordingsPathOnLanguage()
@@ -388,7 +388,7 @@ public static partial class StringTable
     /// Shrinks each axis that overflows its limit by the ratio of limit to current size; a 200 wide
     /// label with a 100 limit gets half its x scale. Labels already within bounds keep their scale.
     /// </summary>
-    public static void LabelSizeCheck(ref UILabel label, float x_maxSize, float y_maxSize, bool flag)
+    public static void LabelSizeCheck(ref UILabel label, float x_maxSize, float y_maxSize, bool keepAspectRatio)
     {
         Vector3 scale = label.transform.localScale;
 
@@ -404,8 +404,8 @@ public static partial class StringTable
             scale.y *= y_maxSize / actualSize.y;
             changed = true;
         }
-        // With flag set, both axes take the smaller scale so the text keeps its aspect ratio.
-        if (flag && changed)
+        // With keepAspectRatio set, both axes take the smaller scale so the text keeps its aspect ratio.
+        if (keepAspectRatio && changed)
         {
             float min = Mathf.Min(scale.x, scale.y);
             scale = new Vector3(min, min, scale.z);
@@ -416,7 +416,7 @@ public static partial class StringTable
         }
     }
 
-    public static void ButtonLabelSizeCheck(GameObject button, float offset, bool flag)
+    public static void ButtonLabelSizeCheck(GameObject button, float offset, bool keepAspectRatio)
     {
         Transform parent = button.transform;
         UILabel label = parent.GetComponentInChildren<UILabel>();
@@ -446,7 +446,7 @@ public static partial class StringTable
             labelScale.y *= spriteScale.y / actualSize.y;
             changed = true;
         }
-        if (flag && changed)
+        if (keepAspectRatio && changed)
         {
             float min = Mathf.Min(labelScale.x, labelScale.y);
             labelScale = new Vector3(min, min, labelScale.z);
