@@ -126,7 +126,7 @@ public class NorvelinAccount : UGUI.UIPanel
         private static Aes DeviceAes()
         {
             Aes aes = Aes.Create();
-            aes.Key = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(NorvelinSDK.getInstance().DeviceID));
+            aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(NorvelinSDK.getInstance().DeviceID));
             return aes;
         }
 
